@@ -103,8 +103,8 @@ namespace SOLLAZO.Controllers.Game
         }
 
         /// <summary>
-        /// Changes stats in place and returns the same object. The caller's stored entry for the
-        /// first card is changed too.
+        /// Returns the changed copy of stats. Only the Profs list is shared with the caller's entry,
+        /// so the caller stores the result.
         /// </summary>
         public CardStats Regen(CardStats stats, CardStats addStats, int power)
         {
@@ -236,6 +236,7 @@ namespace SOLLAZO.Controllers.Game
             this.score += number;
             this.scoreText.text = this.score.ToString();
             var stats = this.generator.Regen(this.statsList[index1], this.statsList[index2], power);
+            this.statsList[index1] = stats;
 
             var builder = new StringBuilder();
 

@@ -45,7 +45,8 @@ public sealed class RankingManager : MonoBehaviour
   
   private List<User> usersData = new List<User>();
   
-  const string URI = "https://script.google.com/macros/s/YOUR_SCRIPT_ID/exec";
+  // The setting RANKING_URI points it elsewhere, e.g. at a server on this machine.
+  static string URI => Environment.GetEnvironmentVariable("RANKING_URI") ?? "https://script.google.com/macros/s/YOUR_SCRIPT_ID/exec";
 
   public void Show()
   {
