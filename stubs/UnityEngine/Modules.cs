@@ -89,7 +89,7 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler { }
 
-    public sealed class UnityWebRequest
+    public sealed class UnityWebRequest : IDisposable
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         readonly HttpRequestMessage message;
@@ -132,6 +132,8 @@ namespace UnityEngine.Networking
             }
             return new AsyncOperation();
         }
+
+        public void Dispose() => message.Dispose();
     }
 }
 

@@ -157,7 +157,8 @@ public sealed class GridManager : MonoBehaviour {
         // switches only after Refresh has finished its half-second animation.
         if (animate) {
             yield return Refresh(tiles);
-            state = State.CheckingMatches;
+            // A Reset during the animation has already sent the loop to Loaded.
+            if (state == State.WaitingForInput) state = State.CheckingMatches;
         }
 
         // Reset and Quit are read even on a frame that also moved tiles.
@@ -196,7 +197,7 @@ public sealed class GridManager : MonoBehaviour {
             if (MoveTilesUp())
             {
                 yield return Refresh(tiles);
-                state = State.CheckingMatches;
+                if (state == State.WaitingForInput) state = State.CheckingMatches;
             }
         }
         else if (swipeDistance.y < 0 && swipeDistance.x > -0.5f && swipeDistance.x < 0.5f)
@@ -204,7 +205,7 @@ public sealed class GridManager : MonoBehaviour {
             if (MoveTilesDown())
             {
                 yield return Refresh(tiles);
-                state = State.CheckingMatches;
+                if (state == State.WaitingForInput) state = State.CheckingMatches;
             }
         }
         else if (swipeDistance.x > 0 && swipeDistance.y > -0.5f && swipeDistance.y < 0.5f)
@@ -212,7 +213,7 @@ public sealed class GridManager : MonoBehaviour {
             if (MoveTilesRight())
             {
                 yield return Refresh(tiles);
-                state = State.CheckingMatches;
+                if (state == State.WaitingForInput) state = State.CheckingMatches;
             }
         }
         else if (swipeDistance.x < 0 && swipeDistance.y > -0.5f && swipeDistance.y < 0.5f)
@@ -220,7 +221,7 @@ public sealed class GridManager : MonoBehaviour {
             if (MoveTilesLeft())
             {
                 yield return Refresh(tiles);
-                state = State.CheckingMatches;
+                if (state == State.WaitingForInput) state = State.CheckingMatches;
             }
         }
 
@@ -288,7 +289,8 @@ public sealed class GridManager : MonoBehaviour {
         yield return new WaitForSeconds(0.5f);
 
         foreach (var tile in removes) {
-            tiles.Remove(tile);
+            // A Reset during the wait has already despawned it.
+            if (!tiles.Remove(tile)) continue;
             //オブジェクトプール
             SimplePool.Despawn(tile.gameObject);
         }

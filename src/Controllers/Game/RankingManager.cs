@@ -81,7 +81,7 @@ public sealed class RankingManager : MonoBehaviour
     // Old rows are removed before the request, so a failed request leaves the list empty.
     Clear();
 
-    var request = UnityWebRequest.Get(URI);
+    using var request = UnityWebRequest.Get(URI);
 
     yield return request.SendWebRequest();
  
@@ -102,7 +102,8 @@ public sealed class RankingManager : MonoBehaviour
       Debug.Log(json);
       Debug.Log(data.status);
 
-      foreach (var d in data.ranking)
+      // An answer with no ranking, e.g. an error status, gives an empty list.
+      foreach (var d in data.ranking ?? new User[0])
       {
         usersData.Add(d);
       }
@@ -129,7 +130,7 @@ public sealed class RankingManager : MonoBehaviour
   /// </summary>
   public IEnumerator Post(string name, string score)
   {
-    var request = new UnityWebRequest(URI, "POST");
+    using var request = new UnityWebRequest(URI, "POST");
     // Built by hand. The score is sent as a JSON string, not a number.
     string params2 = "{ \"name\" : \"" + EscapeJsonString(name) + "\", \"score\" : \"" + EscapeJsonString(score) + "\" }";
     byte[] bodyRaw = new System.Text.UTF8Encoding().GetBytes(params2);
