@@ -71,7 +71,7 @@ public sealed class GridManager : MonoBehaviour {
     /// Incremented before use, so the first tile gets 1. Reset leaves it alone, so indexes keep
     /// rising across games.
     /// </summary>
-    private int tileConters = 0;
+    private int tileCounter = 0;
 
     public void Play() {
         StartCoroutine(Process());
@@ -114,8 +114,7 @@ public sealed class GridManager : MonoBehaviour {
     /// </summary>
     public void Reset() {
         foreach (var tile in tiles) {
-            var gameObject = tile.gameObject;
-            SimplePool.Despawn(gameObject);
+            SimplePool.Despawn(tile.gameObject);
         }
         tiles.Clear();
         state = State.Loaded;
@@ -332,7 +331,7 @@ public sealed class GridManager : MonoBehaviour {
                 var worldPoint = GridToWorldPoint(x, y);
                 var tile = Spawn(tilePrefab, worldPoint, this.transform);
                 tiles.Add(tile);
-                var index = ++tileConters;
+                var index = ++tileCounter;
                 // Takes row then column, so y comes first. Pooled tiles keep stale state until
                 // this call.
                 tile.Initialize(index, y, x);
