@@ -132,10 +132,10 @@ public sealed class RankingManager : MonoBehaviour
   {
     using var request = new UnityWebRequest(URI, "POST");
     // Built by hand. The score is sent as a JSON string, not a number.
-    string params2 = "{ \"name\" : \"" + EscapeJsonString(name) + "\", \"score\" : \"" + EscapeJsonString(score) + "\" }";
-    byte[] bodyRaw = new System.Text.UTF8Encoding().GetBytes(params2);
-    request.uploadHandler = (UploadHandler)new UploadHandlerRaw(bodyRaw);
-    request.downloadHandler = (DownloadHandler)new DownloadHandlerBuffer();
+    string json = "{ \"name\" : \"" + EscapeJsonString(name) + "\", \"score\" : \"" + EscapeJsonString(score) + "\" }";
+    byte[] bodyRaw = new System.Text.UTF8Encoding().GetBytes(json);
+    request.uploadHandler = new UploadHandlerRaw(bodyRaw);
+    request.downloadHandler = new DownloadHandlerBuffer();
     request.SetRequestHeader("Content-Type", "application/json");
 
     yield return request.SendWebRequest();
