@@ -82,8 +82,8 @@ namespace SOLLAZO.Controllers.Game
             res.MouseType = UnityEngine.Random.Range(1, MouseTypes);
             res.HairIndex = UnityEngine.Random.Range(0, HairMax);
             res.HairBackType = UnityEngine.Random.Range(1, HairBackTypes);
-            res.HairFrontType = 0 + UnityEngine.Random.Range(0, HairFrontTypes);
-            res.HairTwinType = 0 + UnityEngine.Random.Range(0, HairTwinTypes);
+            res.HairFrontType = UnityEngine.Random.Range(0, HairFrontTypes);
+            res.HairTwinType = UnityEngine.Random.Range(0, HairTwinTypes);
             res.DressIndex = UnityEngine.Random.Range(0, DressMax);
             res.RibbonIndex = UnityEngine.Random.Range(0, RibbonMax);
             res.SocksType = UnityEngine.Random.Range(0, SocksTypes);
@@ -119,8 +119,8 @@ namespace SOLLAZO.Controllers.Game
             stats.EyeIndex = UnityEngine.Random.Range(0, 2) == 0 ? stats.EyeIndex : addStats.EyeIndex;
             stats.HairIndex = UnityEngine.Random.Range(0, 2) == 0 ? stats.HairIndex : addStats.HairIndex;
             stats.HairBackType = UnityEngine.Random.Range(1, HairBackTypes);
-            stats.HairFrontType = 0 + UnityEngine.Random.Range(0, HairFrontTypes);
-            stats.HairTwinType = 0 + UnityEngine.Random.Range(0, HairTwinTypes);
+            stats.HairFrontType = UnityEngine.Random.Range(0, HairFrontTypes);
+            stats.HairTwinType = UnityEngine.Random.Range(0, HairTwinTypes);
             stats.DressIndex = UnityEngine.Random.Range(0, DressMax);
             stats.RibbonIndex = UnityEngine.Random.Range(0, RibbonMax);
             stats.SocksType = UnityEngine.Random.Range(0, SocksTypes);
@@ -183,7 +183,7 @@ namespace SOLLAZO.Controllers.Game
         [SerializeField]
         private RankingManager ranking;
         /// <summary>
-        /// Card stats keyed by the grid index that the spawn and merge events report.
+        /// Card stats keyed by the tile index that the spawn and merge events report.
         /// </summary>
         private Dictionary<int, CardStats> statsList = new Dictionary<int, CardStats>();
         private const int bgmsCount = 17;
